@@ -169,9 +169,10 @@ public static class Program
         // Met by the centre of the view after turning left.
         Box(Make("Console", new Vector3(-2f, 1f, 0f)), new Vector3(0.6f, 2f, 2f)).AddComponent<ConsoleInteractable>();
 
-        // Met after turning round; its camera rides a rail above the floor behind it, looking down.
+        // Met after turning round; its camera rides a bent rail above the floor behind it, looking down.
         GameObject rail = Make("CameraRail", new Vector3(0f, 4f, -6f));
-        Transform[] waypoints = new[] { -3f, 0f, 3f }.Select(x => Make("Waypoint", new Vector3(x, 0f, 0f), rail.transform).transform).ToArray();
+        Transform[] waypoints = new[] { new Vector3(-3f, 0f, 0f), new Vector3(0f, 0f, 1f), new Vector3(3f, 0f, 0f) }
+            .Select(p => Make("Waypoint", p, rail.transform).transform).ToArray();
         Set(rail.AddComponent<CameraRail>(), "waypoints", waypoints);
         GameObject lens = Make("SurveillanceCamera", Vector3.zero);
         lens.transform.rotation = Quaternion.Euler(90f, 0f, 0f);

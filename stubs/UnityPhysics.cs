@@ -117,7 +117,8 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public float aspect = 16f / 9f;
+        // No screen here to take the aspect from: square until set.
+        public float aspect = 1f;
         public RenderTexture targetTexture;
 
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
