@@ -2,6 +2,7 @@
 // actions, lays out the Menu and SampleScene scenes in code with the scripts' fields set as their
 // scene files would set them, and runs frames on commands typed one a line.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -18,7 +19,7 @@ public static class Program
     public const int WallLayer = 8;
     static readonly string dir = AppContext.BaseDirectory;
     static InputActionAsset actions;
-    static readonly System.Collections.Generic.List<GameObject> laidOut = new();
+    static readonly List<GameObject> laidOut = new();
     static Canvas hud;
     static TextMeshProUGUI prompt;
 

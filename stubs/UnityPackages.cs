@@ -48,7 +48,7 @@ namespace UnityEngine.UIElements
 
     public class ChangeEvent<T>
     {
-        public T previousValue, newValue;
+        public T newValue;
     }
 
     public class Slider : VisualElement
@@ -65,9 +65,8 @@ namespace UnityEngine.UIElements
             {
                 value = Mathf.Clamp(value, lowValue, highValue);
                 if (value == current) return;
-                var e = new ChangeEvent<float> { previousValue = current, newValue = value };
                 current = value;
-                changed?.Invoke(e);
+                changed?.Invoke(new ChangeEvent<float> { newValue = value });
             }
         }
 
