@@ -104,8 +104,9 @@ public static class Program
     /// The element of that name on an active panel that neither it nor a parent hides, if any.
     /// </summary>
     public static T Shown<T>(string name) where T : VisualElement =>
-        Object.FindObjectsOfType<PanelRenderer>().SelectMany(p => p.rootVisualElement.All()).OfType<T>()
-            .FirstOrDefault(e => e.name == name && IsShown(e));
+        PanelElements().OfType<T>().FirstOrDefault(e => e.name == name && IsShown(e));
+
+    static IEnumerable<VisualElement> PanelElements() => Object.FindObjectsOfType<PanelRenderer>().SelectMany(p => p.rootVisualElement.All());
 
     static bool IsShown(VisualElement e) => e == null || (e.style.display != DisplayStyle.None && IsShown(e.parent));
 
@@ -123,7 +124,7 @@ public static class Program
         {
             s.Append($" cam={surveillance.transform.position} placed={Object.FindObjectsOfType<Transform>().Count(t => t.name.EndsWith("(Clone)"))}");
         }
-        var shown = Object.FindObjectsOfType<PanelRenderer>().SelectMany(p => p.rootVisualElement.All())
+        var shown = PanelElements()
             .Where(e => e.name != null && e is not Button && e is not Slider && IsShown(e))
             .Select(e => e.name + (e.style.opacity < 1f ? $"({e.style.opacity:0.00})" : ""));
         if (hud != null && hud.enabled) shown = shown.Prepend("HUD");
