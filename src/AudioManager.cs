@@ -72,9 +72,9 @@ public class AudioManager : MonoBehaviour
     {
         if (instance == null || clip == null) return;
         var src = instance.musicSource;
-        // Requesting the track already assigned does nothing, so re-entering a scene keeps music
-        // playing without restarting it.
-        if (src.clip == clip) return;
+        // Requesting the track already playing does nothing, so re-entering a scene keeps music
+        // playing without restarting it; a stopped one starts again.
+        if (src.clip == clip && src.isPlaying) return;
         src.clip = clip;
         src.Play();
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using TMPro;
@@ -20,7 +21,8 @@ public class InteractionController : MonoBehaviour
     private InputAction interactAction;
     private InteractableObject currentInteractable;
     private InteractableObject previousInteractable;
-    private bool consumedOneTimeInteractable;
+    private readonly HashSet<InteractableObject> consumedOneTimeInteractables = new HashSet<InteractableObject>();
+    private int lastInteractFrame = -1;
     private Camera playerCamera;
     private bool isRayHitInteractable;
 
@@ -105,8 +107,8 @@ public class InteractionController : MonoBehaviour
 
         UpdateCurrentInteractable();
 
-        // Polling here and the performed callback can both reach ProcessInteract in one frame; the
-        // one-time flag stops a second use only for OneTime objects.
+        // Polling here and the performed callback can both reach ProcessInteract in one frame;
+        // ProcessInteract lets only the first through.
         if (IsInteractPressed())
         {
             ProcessInteract();
@@ -124,13 +126,10 @@ public class InteractionController : MonoBehaviour
         Ray ray = playerCamera.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0.0f));
         isRayHitInteractable = false;
 
-        // Looking at empty space is the only path that clears the one-time flag, so a consumed
-        // object becomes usable again once the ray leaves every collider.
         if (!Physics.Raycast(ray, out RaycastHit hit, interactionDistance, interactableLayer))
         {
             HandleHoverExit();
             currentInteractable = null;
-            consumedOneTimeInteractable = false;
             return;
         }
 
@@ -244,24 +243,37 @@ public class InteractionController : MonoBehaviour
             return;
         }
 
-        if (currentInteractable.OneTime && consumedOneTimeInteractable)
+        // The callback and polling can both arrive for one press; it is one use.
+        if (lastInteractFrame == Time.frameCount)
         {
             return;
         }
 
+        if (currentInteractable.OneTime && consumedOneTimeInteractables.Contains(currentInteractable))
+        {
+            return;
+        }
+
+        lastInteractFrame = Time.frameCount;
         currentInteractable.OnInteract(gameObject);
 
         // Clearing the target stops further calls until the next Update re-acquires it, where the
-        // flag then blocks it.
+        // set then blocks it.
         if (currentInteractable.OneTime)
         {
-            consumedOneTimeInteractable = true;
+            consumedOneTimeInteractables.Add(currentInteractable);
             currentInteractable = null;
         }
     }
 
     private void OnInteractPerformed(InputAction.CallbackContext context)
     {
+        // Paused input stays frozen, as in Update.
+        if (Time.timeScale <= 0.0f)
+        {
+            return;
+        }
+
         ProcessInteract();
     }
 }

@@ -37,7 +37,7 @@ public class MonitorModeController : MonoBehaviour
 
     public void EnterMonitorMode(CameraMonitor monitor)
     {
-        // InteractionController can reach OnInteract twice for one press; the second call is ignored.
+        // The Interact press that leaves monitor mode also reaches OnInteract; it is ignored here.
         if (activeMonitor != null)
         {
             return;

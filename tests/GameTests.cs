@@ -99,7 +99,7 @@ public class GameTests
         Assert.True(music.isPlaying && music.loop && music.clip == clip);
         AudioManager.StopMusic();
         AudioManager.PlayMusic(clip);
-        Assert.False(music.isPlaying);
+        Assert.True(music.isPlaying);
         AudioManager.PlayMusic(other);
         Assert.True(music.isPlaying);
         AudioManager.PlaySFX(null);
@@ -216,6 +216,7 @@ public class GameTests
         string log = Logged("press Interact", "frames");
         Assert.Contains("Console Output: Interaction detected!", log);
         Assert.Contains("Interactor: Player", log);
+        Assert.Equal(1, Uses(log));
         Assert.Equal(1, Uses(Logged("key e", "frames")));
         Turn(30);
         Assert.False(prompt.gameObject.activeSelf);
@@ -227,12 +228,18 @@ public class GameTests
         Assert.Equal(0, Uses(Logged("key e", "frames")));
         Turn(30);
         Turn(-30);
-        Assert.Equal(1, Uses(Logged("key e", "frames")));
+        Assert.Equal(0, Uses(Logged("key e", "frames")));
 
         // Out of the object's own reach, though the ray meets it.
         SetField<InteractableObject>(Find<ConsoleInteractable>(), "interactDistance", 1f);
         Run("frames");
         Assert.False(prompt.gameObject.activeSelf);
+
+        // Another OneTime object is still usable: the monitor behind.
+        SetField<InteractableObject>(Find<CameraMonitor>(), "oneTime", true);
+        Turn(-30);
+        Run("press Interact", "frames");
+        Assert.False(Player.enabled);
     }
 
     [Fact]
