@@ -223,7 +223,7 @@ public static class Program
     }
 
     // Sets serialized fields by name, as a scene file does.
-    static T Set<T>(T component, params object[] fieldsAndValues) where T : Component
+    public static T Set<T>(T component, params object[] fieldsAndValues) where T : Component
     {
         for (int i = 0; i < fieldsAndValues.Length; i += 2)
         {

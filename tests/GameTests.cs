@@ -48,8 +48,6 @@ public class GameTests
     static void Play() => Run("click Play", "frames 3");
     // With the default sensitivity of 0.3, ten frames of Look 30 turn 90 degrees.
     static void Turn(int look) => Run($"hold Look {look} 0", "frames 10", "release Look", "frames");
-    static void SetField<T>(object target, string field, object value) =>
-        typeof(T).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, $"{expected} != {actual}");
 
     [Fact]
@@ -222,7 +220,7 @@ public class GameTests
         Assert.False(prompt.gameObject.activeSelf);
         Assert.Equal("", prompt.text);
 
-        SetField<InteractableObject>(Find<ConsoleInteractable>(), "oneTime", true);
+        Program.Set(Find<ConsoleInteractable>(), "oneTime", true);
         Turn(-30);
         Assert.Equal(1, Uses(Logged("press Interact", "frames")));
         Assert.Equal(0, Uses(Logged("key e", "frames")));
@@ -231,12 +229,12 @@ public class GameTests
         Assert.Equal(0, Uses(Logged("key e", "frames")));
 
         // Out of the object's own reach, though the ray meets it.
-        SetField<InteractableObject>(Find<ConsoleInteractable>(), "interactDistance", 1f);
+        Program.Set(Find<ConsoleInteractable>(), "interactDistance", 1f);
         Run("frames");
         Assert.False(prompt.gameObject.activeSelf);
 
         // Another OneTime object is still usable: the monitor behind.
-        SetField<InteractableObject>(Find<CameraMonitor>(), "oneTime", true);
+        Program.Set(Find<CameraMonitor>(), "oneTime", true);
         Turn(-30);
         Run("press Interact", "frames");
         Assert.False(Player.enabled);
@@ -279,10 +277,10 @@ public class GameTests
         Near(new Vector3(3f, 0f, 1f).normalized, rail.GetDirection(0.25f));
         Near(new Vector3(3f, 0f, -1f).normalized, rail.GetDirection(1f));
 
-        SetField<CameraRail>(rail, "waypoints", new[] { points[1] });
+        Program.Set(rail, "waypoints", new[] { points[1] });
         Near(points[1].position, rail.GetPosition(0.9f));
         Near(rail.transform.forward, rail.GetDirection(0.9f));
-        SetField<CameraRail>(rail, "waypoints", null);
+        Program.Set(rail, "waypoints", null);
         Near(rail.transform.position, rail.GetPosition(0.9f));
     }
 
