@@ -30,7 +30,7 @@ public class CameraController : MonoBehaviour
     private Movement movement;
 
     float xRotation = 0f;
-    float currentTilt;
+    float currentWallTilt;
     float currentTurnTilt;
     float currentStrafeTilt;
 
@@ -78,7 +78,7 @@ public class CameraController : MonoBehaviour
         float wallTiltRate = targetWallTilt == 0f ? wallTiltReturnSpeed : wallTiltSpeed;
         // Lerp with rate * deltaTime is frame-rate dependent smoothing, approaching the target
         // without reaching it exactly.
-        currentTilt = Mathf.Lerp(currentTilt, targetWallTilt, wallTiltRate * Time.deltaTime);
+        currentWallTilt = Mathf.Lerp(currentWallTilt, targetWallTilt, wallTiltRate * Time.deltaTime);
 
         // Turn tilt
         float targetTurnTilt = Mathf.Clamp(-look.x * turnTiltSensitivity, -turnTiltAngle, turnTiltAngle);
@@ -92,7 +92,7 @@ public class CameraController : MonoBehaviour
         currentStrafeTilt = Mathf.Lerp(currentStrafeTilt, targetStrafeTilt, strafeRate * Time.deltaTime);
 
         // Wall, turn and strafe rolls add together into one roll angle.
-        float combinedTilt = currentTilt + currentTurnTilt + currentStrafeTilt;
+        float combinedTilt = currentWallTilt + currentTurnTilt + currentStrafeTilt;
 
         // Camera shake
         Quaternion shakeRot = Quaternion.identity;

@@ -146,9 +146,9 @@ public class InteractionController : MonoBehaviour
 
         // Measured from the player's pivot to the object's pivot, not to the hit point, so large
         // objects may need a generous InteractDistance.
-        float interactDistance = Vector3.Distance(transform.position, interactable.transform.position);
+        float distanceToInteractable = Vector3.Distance(transform.position, interactable.transform.position);
 
-        if (interactDistance > interactable.InteractDistance)
+        if (distanceToInteractable > interactable.InteractDistance)
         {
             HandleHoverExit();
             currentInteractable = null;
